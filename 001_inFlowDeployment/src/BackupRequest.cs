@@ -1,0 +1,11 @@
+using System.ServiceModel;
+
+namespace inFlow.Deployment
+{
+    [MessageContract]
+    public class BackupRequest
+    {
+        [MessageBodyMember]
+        public BackupOptions BackupOptions { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace inFlow.Deployment
+{
+    public interface IBasicDatabaseSettingsRepository
+    {
+        string DatabaseHostName { get; }
+        string Server { get; }
+        string DatabaseName { get; }
+        string AttachDbFilename { get; }
+        string ConnectionString { get; }
+    }
+}

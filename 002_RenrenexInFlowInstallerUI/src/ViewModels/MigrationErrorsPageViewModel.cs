@@ -1,0 +1,162 @@
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Input;
+using GalaSoft.MvvmLight.Command;
+
+namespace Renrenex.InFlow.InstallerUI.ViewModels
+{
+    /// <summary>
+    /// Completion page shown when migration had errors. It offers the migration log, help, restart
+    /// and launch.
+    /// </summary>
+    internal class MigrationErrorsPageViewModel : RenrenexViewModelBase
+    {
+        private InstallerContext _context
+        {
+            get
+            {
+                return Locator.Get<InstallerContext>();
+            }
+        }
+
+        /// <summary>
+        /// Each service is resolved from the locator on every access.
+        /// </summary>
+        private InstallManager _installManager
+        {
+            get
+            {
+                return Locator.Get<InstallManager>();
+            }
+        }
+
+        private UsageTracker _usageTracker
+        {
+            get
+            {
+                return Locator.Get<UsageTracker>();
+            }
+        }
+
+        private ProcessManager _processManager
+        {
+            get
+            {
+                return Locator.Get<ProcessManager>();
+            }
+        }
+
+        private ICommand _viewLogCommand;
+        public ICommand ViewLogCommand
+        {
+            get
+            {
+                return _viewLogCommand ?? (_viewLogCommand = new RelayCommand(() =>
+                {
+                    // Opened with the shell's default handler. If the log file does not exist,
+                    // nothing happens.
+                    var path = MigrationLogProvider.GetMigrationLogPath();
+                    if (File.Exists(path))
+                    {
+                        Process.Start(path);
+                    }
+                }));
+            }
+        }
+
+        private ICommand _getHelpCommand;
+        public ICommand GetHelpCommand
+        {
+            get
+            {
+                return _getHelpCommand ?? (_getHelpCommand = new RelayCommand(() =>
+                {
+                    Process.Start("http://www.vendor-support.example/Redirect/v3MigrationIssues");
+                }));
+            }
+        }
+
+        private ICommand _restartLaterCommand;
+        public ICommand RestartLaterCommand
+        {
+            get
+            {
+                return _restartLaterCommand ?? (_restartLaterCommand = new RelayCommand(() =>
+                {
+                    // Closes with RestartLater left unchanged.
+                    Close();
+                }));
+            }
+        }
+
+        private ICommand _restartCommand;
+        public ICommand RestartCommand
+        {
+            get
+            {
+                return _restartCommand ?? (_restartCommand = new RelayCommand(() =>
+                {
+                    // Clearing RestartLater before closing is the only difference from
+                    // RestartLaterCommand.
+                    _installManager.RestartLater = false;
+                    Close();
+                }));
+            }
+        }
+
+        private ICommand _startInFlowCommand;
+        public ICommand StartInFlowCommand
+        {
+            get
+            {
+                return _startInFlowCommand ?? (_startInFlowCommand = new RelayCommand(() =>
+                {
+                    StartInFlow();
+                }));
+            }
+        }
+
+        private bool _isRestartRequired;
+        public bool IsRestartRequired
+        {
+            get
+            {
+                return _isRestartRequired;
+            }
+
+            set
+            {
+                if (_isRestartRequired != value)
+                {
+                    _isRestartRequired = value;
+                    this.RaisePropertyChanged("IsRestartRequired");
+                }
+            }
+        }
+
+        public MigrationErrorsPageViewModel()
+        {
+            // Keeps the designer from touching the locator.
+            if (IsInDesignMode)
+                return;
+
+            // Read once when the page is built; later changes in the install manager are not
+            // reflected.
+            IsRestartRequired = _installManager.IsRebootRequired;
+        }
+
+        private void StartInFlow()
+        {
+            _usageTracker.RecordUsage("Done_StartInFlow");
+            // Launch is requested before the wizard closes.
+            _processManager.StartInFlow();
+            Close();
+        }
+
+        private void Close()
+        {
+            _usageTracker.RecordUsage("Done_Close");
+            MessengerInstance.Send(new CloseApplicationMessage());
+        }
+    }
+}

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Threading;
+using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.Messaging;
+using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+
+namespace Renrenex.InFlow.InstallerUI.ViewModels
+{
+	internal class RootWindowViewModel : RenrenexViewModelBase
+	{
+		private InstallerContext _context
+		{
+			get
+			{
+				return Locator.Get<InstallerContext>();
+			}
+		}
+
+		private inFlowBootstrapperApplication _bootstrapper
+		{
+			get
+			{
+				return Locator.Get<inFlowBootstrapperApplication>();
+			}
+		}
+
+		private UsageTracker _usageTracker
+		{
+			get
+			{
+				return Locator.Get<UsageTracker>();
+			}
+		}
+
+		public Screens? CurrentScreen
+		{
+			get
+			{
+				return this._currentScreen;
+			}
+			private set
+			{
+				Screens? currentScreen = this._currentScreen;
+				Screens? newScreen = value;
+				if ((currentScreen.GetValueOrDefault() == newScreen.GetValueOrDefault()) & (currentScreen != null == (newScreen != null)))
+				{
+					return;
+				}
+				this._currentScreen = value;
+				base.RaisePropertyChanged("CurrentScreen");
+			}
+		}
+
+		public bool IsLoading
+		{
+			get
+			{
+				return this._isLoading;
+			}
+			set
+			{
+				if (this._isLoading != value)
+				{
+					this._isLoading = value;
+					base.RaisePropertyChanged("IsLoading");
+				}
+			}
+		}
+
+		public System.Windows.Input.ICommand LoadedCommand
+		{
+			get
+			{
+				if (this._loadedCommand == null)
+				{
+					this._loadedCommand = new RelayCommand(delegate ()
+					{
+						this.MessengerInstance.Send<UILoadedMessage>(new UILoadedMessage());
+					});
+				}
+				return this._loadedCommand;
+			}
+		}
+
+		public RootWindowViewModel()
+		{
+			if (IsInDesignMode)
+			{
+				return;
+			}
+			Messenger.Default.Register<NavigateMessage>(this, delegate (NavigateMessage msg)
+			{
+				Dispatcher dispatcher = Application.Current.Dispatcher;
+				if (dispatcher == null)
+				{
+					return;
+				}
+				dispatcher.Invoke(new Action<NavigateMessage>(this.OnNavigateMessage), new object[]
+				{
+					msg
+				});
+			});
+			Messenger.Default.Register<NavigateBackMessage>(this, new Action<NavigateBackMessage>(this.OnNavigateBackMessage));
+		}
+
+		private void OnNavigateMessage(NavigateMessage message)
+		{
+			this.OnNavigate(message.Screen);
+		}
+
+		private void OnNavigateBackMessage(NavigateBackMessage message)
+		{
+			this.OnNavigateBack();
+		}
+
+		private void OnNavigateBack()
+		{
+			this.ChangeScreen(this._previousScreens.Pop());
+		}
+
+		private void OnNavigate(Screens screen)
+		{
+			Screens? currentScreen = this.CurrentScreen;
+			if (currentScreen != null)
+			{
+				currentScreen = this.CurrentScreen;
+				Screens loadingPage = Screens.LoadingPage;
+				if (currentScreen.GetValueOrDefault() != loadingPage || currentScreen == null)
+				{
+					this._previousScreens.Push(this.CurrentScreen.Value);
+				}
+			}
+			this.ChangeScreen(screen);
+		}
+
+		private void ChangeScreen(Screens screen)
+		{
+			Screens? currentScreen = new Screens?(screen);
+			this._context.CurrentScreen = currentScreen;
+			this.CurrentScreen = currentScreen;
+			GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<ScreenChangedMessage>(new ScreenChangedMessage(screen));
+		}
+
+		private Stack<Screens> _previousScreens = new Stack<Screens>();
+
+		private Screens? _currentScreen;
+
+		private bool _isLoading;
+
+		private System.Windows.Input.ICommand _loadedCommand;
+	}
+}
