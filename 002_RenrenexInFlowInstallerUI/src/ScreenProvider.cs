@@ -35,7 +35,7 @@ namespace Renrenex.InFlow.InstallerUI
                         {
                             Screens screen = (Screens)Enum.Parse(typeof(Screens), loopItem.Name);
 
-                            _ScreenTypes.Add(screen, attribute.Type);
+                            _ScreenTypes.Add(screen, attribute.ControlType);
                         }
                     }
                 }

@@ -45,8 +45,8 @@ namespace Renrenex.InFlow.InstallerUI
 						{
 							// Failures are logged to the Burn engine instead of propagating, since
 							// an exception on the dispatcher would go unhandled.
-							inFlowBootstrapperApplication.Instance.Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Error, exception.Message);
-							inFlowBootstrapperApplication.Instance.Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Error, exception.StackTrace);
+							Locator.Get<inFlowBootstrapperApplication>().Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Error, exception.Message);
+							Locator.Get<inFlowBootstrapperApplication>().Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Error, exception.StackTrace);
 						}
 					});
 					// Begin runs asynchronously on the storyboard's own dispatcher thread, so

@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Renrenex.InFlow.InstallerUI.InFlowInstallerService;
 using WebServices20.BindingExtenions;
+using inFlow.Deployment;
 
 namespace Renrenex.InFlow.InstallerUI
 {

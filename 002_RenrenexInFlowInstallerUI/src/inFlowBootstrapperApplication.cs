@@ -10,6 +10,8 @@ using System.Security.Principal;
 using System.Diagnostics;
 using System.Threading;
 using Microsoft.Win32;
+using inFlowInstaller.Common;
+using inFlow.Deployment;
 
 namespace Renrenex.InFlow.InstallerUI
 {
@@ -128,12 +130,9 @@ namespace Renrenex.InFlow.InstallerUI
         {
             var basepath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             Assembly.LoadFile(Path.Combine(basepath, "System.Windows.Interactivity.dll"));
-            Assembly.LoadFile(Path.Combine(basepath, "Microsoft.Expression.Interactions.dll"));
-            Assembly.LoadFile(Path.Combine(basepath, "Microsoft.Practices.ServiceLocation.dll"));
+            Assembly.LoadFile(Path.Combine(basepath, "CommonServiceLocator.dll"));
             Assembly.LoadFile(Path.Combine(basepath, "GalaSoft.MvvmLight.dll"));
             Assembly.LoadFile(Path.Combine(basepath, "GalaSoft.MvvmLight.Extras.dll"));
-            Assembly.LoadFile(Path.Combine(basepath, "Nito.KitchenSink.GetPropertyName.dll"));
-            Assembly.LoadFile(Path.Combine(basepath, "Nito.KitchenSink.GetPropertyName.Contracts.dll"));
             Assembly.LoadFile(Path.Combine(basepath, "Nito.KitchenSink.NotifyPropertyChanged.dll"));
         }
 

@@ -3,6 +3,94 @@ using System.ServiceModel;
 namespace Renrenex.InFlow.InstallerUI.InFlowInstallerService
 {
 	/// <remarks/>
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+	[global::System.Runtime.Serialization.DataContractAttribute(Name="SetupOperation")]
+	public enum SetupOperation : int
+	{
+		[global::System.Runtime.Serialization.EnumMemberAttribute()]
+		Unknown = 0,
+		[global::System.Runtime.Serialization.EnumMemberAttribute()]
+		Install = 1,
+		[global::System.Runtime.Serialization.EnumMemberAttribute()]
+		Uninstall = 2,
+		[global::System.Runtime.Serialization.EnumMemberAttribute()]
+		Upgrade = 3,
+		[global::System.Runtime.Serialization.EnumMemberAttribute()]
+		Downgrade = 4,
+		[global::System.Runtime.Serialization.EnumMemberAttribute()]
+		BlockSameVersionInstall = 5,
+		[global::System.Runtime.Serialization.EnumMemberAttribute()]
+		BlockInstallOverAlpha = 6,
+	}
+
+	/// <remarks/>
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+	[global::System.Runtime.Serialization.DataContractAttribute(Name="InstallOption")]
+	public enum InstallOption : int
+	{
+		[global::System.Runtime.Serialization.EnumMemberAttribute()]
+		Unknown = 0,
+		[global::System.Runtime.Serialization.EnumMemberAttribute()]
+		StandaloneOrServer = 1,
+		[global::System.Runtime.Serialization.EnumMemberAttribute()]
+		ClientOnly = 2,
+	}
+
+	/// <remarks/>
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+	[global::System.Runtime.Serialization.DataContractAttribute(Name="InstallStatus")]
+	public enum InstallStatus : int
+	{
+		[global::System.Runtime.Serialization.EnumMemberAttribute()]
+		Started = 0,
+		[global::System.Runtime.Serialization.EnumMemberAttribute()]
+		Succeeded = 1,
+		[global::System.Runtime.Serialization.EnumMemberAttribute()]
+		Failed = 2,
+		[global::System.Runtime.Serialization.EnumMemberAttribute()]
+		Cancelled = 3,
+	}
+
+	/// <remarks/>
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+	[global::System.ServiceModel.ServiceContractAttribute(ConfigurationName="InFlowInstallerService.IInstallerService")]
+	public interface IInstallerService
+	{
+		/// <remarks/>
+		[global::System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IInstallerService/SubmitStatus", ReplyAction="http://tempuri.org/IInstallerService/SubmitStatusResponse")]
+		int? SubmitStatus(int? id, SetupOperation operation, InstallOption installOption, InstallStatus status, string osVersion, string computerName, string lastPerformedAction, string installerVersion, bool useSql2008, string databaseEnvironment);
+
+		/// <remarks/>
+		[global::System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IInstallerService/SubmitStatus", ReplyAction="http://tempuri.org/IInstallerService/SubmitStatusResponse")]
+		System.IAsyncResult BeginSubmitStatus(int? id, SetupOperation operation, InstallOption installOption, InstallStatus status, string osVersion, string computerName, string lastPerformedAction, string installerVersion, bool useSql2008, string databaseEnvironment, System.AsyncCallback callback, object asyncState);
+
+		/// <remarks/>
+		int? EndSubmitStatus(System.IAsyncResult result);
+
+		/// <remarks/>
+		[global::System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IInstallerService/EmailInstallerLog", ReplyAction="http://tempuri.org/IInstallerService/EmailInstallerLogResponse")]
+		void EmailInstallerLog(string installerLog);
+
+		/// <remarks/>
+		[global::System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IInstallerService/EmailInstallerLog", ReplyAction="http://tempuri.org/IInstallerService/EmailInstallerLogResponse")]
+		System.IAsyncResult BeginEmailInstallerLog(string installerLog, System.AsyncCallback callback, object asyncState);
+
+		/// <remarks/>
+		void EndEmailInstallerLog(System.IAsyncResult result);
+
+		/// <remarks/>
+		[global::System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IInstallerService/SubmitUsage", ReplyAction="http://tempuri.org/IInstallerService/SubmitUsageResponse")]
+		void SubmitUsage(string version, string[] actions);
+
+		/// <remarks/>
+		[global::System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IInstallerService/SubmitUsage", ReplyAction="http://tempuri.org/IInstallerService/SubmitUsageResponse")]
+		System.IAsyncResult BeginSubmitUsage(string version, string[] actions, System.AsyncCallback callback, object asyncState);
+
+		/// <remarks/>
+		void EndSubmitUsage(System.IAsyncResult result);
+	}
+
+	/// <remarks/>
 	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
 	[global::System.Diagnostics.DebuggerStepThroughAttribute()]
 	public class SubmitStatusCompletedEventArgs : global::System.ComponentModel.AsyncCompletedEventArgs

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using inFlow.Deployment;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 

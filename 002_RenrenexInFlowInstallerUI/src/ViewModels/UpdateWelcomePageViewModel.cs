@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using System.ServiceModel.Security;
 using System.Threading.Tasks;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using inFlow.Deployment;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Nito.KitchenSink.NotifyPropertyChanged;

@@ -1,0 +1,12 @@
+namespace Renrenex.InFlow.InstallerUI
+{
+    public enum InstallState
+    {
+        NotStarted,
+        Downloading,
+        Elevating,
+        Executing,
+        RollingBack,
+        Finished
+    }
+}

@@ -1,0 +1,9 @@
+namespace Renrenex.InFlow.InstallerUI.ViewModels
+{
+    /// <summary>
+    /// Shown while the wizard waits, such as for the server search; it offers nothing.
+    /// </summary>
+    internal class LoadingPageViewModel : RenrenexViewModelBase
+    {
+    }
+}
