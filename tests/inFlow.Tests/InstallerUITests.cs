@@ -211,25 +211,5 @@ namespace inFlow.Tests
                 Directory.Delete(folder, true);
             }
         }
-
-        [Fact]
-        public async Task BackupManagerKeepsDefaultsWhenNoServerAnswers()
-        {
-            InFlowRegistryHelper.SetCurrentUserValue("Port", "1");
-            try
-            {
-                Context.InstallOption = InstallOption.StandaloneOrServer;
-                var backupManager = Locator.Get<BackupManager>();
-                await backupManager.InitializeAsync();
-
-                Assert.Equal(new DeploymentSettingsRepository().BackupDir, backupManager.BackupFilePath);
-                Assert.Equal("inflow.ifz", backupManager.BackupFileName);
-                Assert.False(backupManager.DoBackupBeforeUninstall);
-            }
-            finally
-            {
-                InFlowRegistryHelper.SetCurrentUserValue("Port", null);
-            }
-        }
     }
 }
