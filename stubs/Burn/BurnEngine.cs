@@ -137,33 +137,6 @@ namespace Burn
             this[wzVariable] = string.Format("{0}.{1}.{2}.{3}", (qwValue >> 48) & 0xFFFF, (qwValue >> 32) & 0xFFFF, (qwValue >> 16) & 0xFFFF, qwValue & 0xFFFF);
         }
 
-        public int FormatString(string wzIn, StringBuilder wzOut, ref int pcchOut)
-        {
-            return CopyOut(wzIn, wzOut, ref pcchOut);
-        }
-
-        public int EscapeString(string wzIn, StringBuilder wzOut, ref int pcchOut)
-        {
-            return CopyOut(wzIn, wzOut, ref pcchOut);
-        }
-
-        private static int CopyOut(string value, StringBuilder output, ref int capacity)
-        {
-            if (capacity <= value.Length)
-            {
-                capacity = value.Length;
-                return E_MOREDATA;
-            }
-            output.Append(value);
-            capacity = value.Length;
-            return S_OK;
-        }
-
-        public void EvaluateCondition(string wzCondition, out bool pf)
-        {
-            pf = !string.IsNullOrEmpty(this[wzCondition]) && this[wzCondition] != "0";
-        }
-
         #endregion
 
         public void GetPackageCount(out int pcPackages)
@@ -324,26 +297,44 @@ namespace Burn
 
         #region Not used by this bootstrapper application
 
+        public int FormatString(string wzIn, StringBuilder wzOut, ref int pcchOut)
+        {
+            throw new NotSupportedException();
+        }
+
+        public int EscapeString(string wzIn, StringBuilder wzOut, ref int pcchOut)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void EvaluateCondition(string wzCondition, out bool pf)
+        {
+            throw new NotSupportedException();
+        }
+
         public void SendEmbeddedError(int dwErrorCode, string wzMessage, int dwUIHint, out int pnResult)
         {
-            pnResult = 0;
+            throw new NotSupportedException();
         }
 
         public void SendEmbeddedProgress(int dwProgressPercentage, int dwOverallProgressPercentage, out int pnResult)
         {
-            pnResult = 0;
+            throw new NotSupportedException();
         }
 
         public void SetUpdate(string wzLocalSource, string wzDownloadSource, long qwValue, UpdateHashType hashType, byte[] rgbHash, int cbHash)
         {
+            throw new NotSupportedException();
         }
 
         public void SetLocalSource(string wzPackageOrContainerId, string wzPayloadId, string wzPath)
         {
+            throw new NotSupportedException();
         }
 
         public void SetDownloadSource(string wzPackageOrContainerId, string wzPayloadId, string wzUrl, string wzUser, string wzPassword)
         {
+            throw new NotSupportedException();
         }
 
         public void CloseSplashScreen()
@@ -352,6 +343,7 @@ namespace Burn
 
         public void LaunchApprovedExe(IntPtr hwndParent, string wzApprovedExeForElevationId, string wzArguments, int dwWaitForInputIdleTimeout)
         {
+            throw new NotSupportedException();
         }
 
         #endregion
