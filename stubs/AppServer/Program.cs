@@ -21,7 +21,10 @@ namespace AppServer
 
             int port = args.Length > 2 ? int.Parse(args[2]) : AppServerConnectionInfo.DefaultAppServerPortStarting36;
             int backupPort = args.Length > 3 ? int.Parse(args[3]) : port;
-            ServiceHost host = Start(Version.Parse(args[0]), args[1], port, backupPort);
+            ServiceHost host = Create(Version.Parse(args[0]), args[1], port, backupPort);
+            host.Description.Behaviors.Add(new ServiceDiscoveryBehavior());
+            host.Description.Endpoints.Add(new UdpDiscoveryEndpoint());
+            host.Open();
             foreach (var endpoint in host.Description.Endpoints)
             {
                 Console.WriteLine("Serving {0}", endpoint.Address);
@@ -32,12 +35,12 @@ namespace AppServer
         }
 
         /// <summary>
-        /// Opens the services at net.tcp://(machine name):port/inFlow/Version and
+        /// Makes the host of the services at net.tcp://(machine name):port/inFlow/Version and
         /// net.tcp://(machine name):backupPort/inFlow/BackupRestore. The app server serves both on
         /// one port, sharing it; Mono can't share a port between the two bindings, so there the
         /// backup service needs a port of its own.
         /// </summary>
-        public static ServiceHost Start(Version version, string databaseFile, int port, int backupPort)
+        public static ServiceHost Create(Version version, string databaseFile, int port, int backupPort)
         {
             var host = new ServiceHost(new AppServerService(version, databaseFile));
             string address = string.Format("net.tcp://{0}:{{0}}/inFlow/{{1}}", Dns.GetHostName());
@@ -56,10 +59,6 @@ namespace AppServer
             backupBinding.ReceiveTimeout = TimeSpan.FromDays(1);
             host.AddServiceEndpoint(typeof(IBackupRestoreService), backupBinding, string.Format(address, backupPort, "BackupRestore"));
 
-            host.Description.Behaviors.Add(new ServiceDiscoveryBehavior());
-            host.Description.Endpoints.Add(new UdpDiscoveryEndpoint());
-
-            host.Open();
             return host;
         }
     }

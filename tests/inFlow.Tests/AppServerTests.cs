@@ -51,7 +51,9 @@ namespace inFlow.Tests
 
         public void Start()
         {
-            Host = AppServer.Program.Start(ServerVersion, DatabaseFile, Port, BackupPort);
+            // Without the UDP discovery endpoint, which Mono can't answer.
+            Host = AppServer.Program.Create(ServerVersion, DatabaseFile, Port, BackupPort);
+            Host.Open();
         }
 
         public void Dispose()

@@ -136,12 +136,15 @@ namespace inFlow.Tests
         {
             Context.FindAppServersTask = Task.FromResult(Servers(3));
             var page = Locator.Get<SelectServerPageViewModel>();
-            page.SelectedHost = Servers(3)[2];
+            // No server listens there, so the version lookup that the choice starts fails.
+            page.SelectedHost = new AppServerConnectionInfo("localhost", 1);
 
             Assert.True(page.IsHostSelected);
             Assert.Equal(InstallOption.ClientOnly, Receive<StartInstallMessage>(() => page.InstallCommand.Execute(null)).Content);
-            Assert.Equal("server2", Context.HostName);
-            Assert.Equal(5702, Context.Port);
+            Assert.Equal("localhost", Context.HostName);
+            Assert.Equal(1, Context.Port);
+            Assert.True(SpinWait.SpinUntil(() => !page.IsLoading, TimeSpan.FromSeconds(30)));
+            Assert.False(page.ShowVersionMismatchWarning);
         }
 
         [Fact]
