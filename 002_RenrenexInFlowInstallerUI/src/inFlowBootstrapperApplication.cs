@@ -98,6 +98,17 @@ namespace Renrenex.InFlow.InstallerUI
                             e.State = RequestState.Present;
                         }
                     };
+                    // Quits once the plan has failed or the apply has completed. The exit code is
+                    // passed on, because OnPlanComplete and OnApplyComplete set it only after
+                    // these events.
+                    PlanComplete += (s, e) =>
+                    {
+                        if (e.Status < 0)
+                        {
+                            Engine.Quit(-1);
+                        }
+                    };
+                    ApplyComplete += (s, e) => Engine.Quit(e.Status >= 0 ? _context.InstallerExitCode : -1);
                     Engine.Detect();
                     Engine.Plan(LaunchAction.Uninstall);
                 }
@@ -108,9 +119,9 @@ namespace Renrenex.InFlow.InstallerUI
                     // Blocks until the WPF application exits. The exit code in the context is set
                     // by then.
                     app.Run();
-                }
 
-                Engine.Quit(_context.InstallerExitCode);
+                    Engine.Quit(_context.InstallerExitCode);
+                }
             }
             catch (Exception ex)
             {
