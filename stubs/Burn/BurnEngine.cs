@@ -23,6 +23,7 @@ namespace Burn
         private readonly BlockingCollection<KeyValuePair<string, Action>> _queue = new BlockingCollection<KeyValuePair<string, Action>>();
         private readonly List<KeyValuePair<string, ActionState>> _plan = new List<KeyValuePair<string, ActionState>>();
         private bool _quit;
+        private ApplyRestart _restart;
 
         /// <summary>
         /// The bundle's packages by id, in order, with their detected state.
@@ -30,9 +31,20 @@ namespace Burn
         public List<KeyValuePair<string, PackageState>> Packages { get; } = new List<KeyValuePair<string, PackageState>>();
 
         /// <summary>
-        /// Ids of the packages whose execution fails.
+        /// The packages whose execution fails, with the Windows Installer error code each reports.
         /// </summary>
-        public HashSet<string> FailingPackages { get; } = new HashSet<string>();
+        public Dictionary<string, int> FailingPackages { get; } = new Dictionary<string, int>();
+
+        /// <summary>
+        /// Ids of the packages whose execution asks for a restart.
+        /// </summary>
+        public HashSet<string> RestartingPackages { get; } = new HashSet<string>();
+
+        /// <summary>
+        /// Set when the application answers an apply with Result.Restart: Burn restarts the
+        /// machine once it has quit.
+        /// </summary>
+        public bool RestartAfterQuit { get; private set; }
 
         public IBootstrapperApplication Application { get; set; }
 
@@ -229,6 +241,7 @@ namespace Burn
         private void DoApply()
         {
             int status = S_OK;
+            _restart = ApplyRestart.None;
             if (Application.OnApplyBegin() == Result.Cancel || Application.OnElevate() == Result.Cancel)
             {
                 status = E_USEREXIT;
@@ -241,7 +254,10 @@ namespace Burn
             {
                 status = Execute();
             }
-            Application.OnApplyComplete(status, ApplyRestart.None);
+            if (Application.OnApplyComplete(status, _restart) == Result.Restart)
+            {
+                RestartAfterQuit = true;
+            }
         }
 
         private int Cache()
@@ -279,14 +295,26 @@ namespace Burn
             {
                 string packageId = _plan[i].Key;
                 int overall = (i + 1) * 100 / _plan.Count;
-                int packageStatus = FailingPackages.Contains(packageId) ? E_FAIL : S_OK;
+                int packageStatus = S_OK;
+                ApplyRestart packageRestart = RestartingPackages.Contains(packageId) ? ApplyRestart.RestartRequired : ApplyRestart.None;
                 if (Application.OnExecutePackageBegin(packageId, true) == Result.Cancel
                     || Application.OnExecuteProgress(packageId, 100, overall) == Result.Cancel
                     || Application.OnProgress(100, overall) == Result.Cancel)
                 {
                     packageStatus = E_USEREXIT;
                 }
-                Application.OnExecutePackageComplete(packageId, packageStatus, ApplyRestart.None, 0);
+                else if (FailingPackages.TryGetValue(packageId, out int code))
+                {
+                    // Burn reports the installer's error before the package completes, and the
+                    // error code as an HRESULT.
+                    Application.OnError(ErrorType.WindowsInstaller, packageId, code, string.Format("Windows Installer error {0} in {1}.", code, packageId), 0, 0, new string[0], 0);
+                    packageStatus = unchecked((int)0x80070000) | (code & 0xFFFF);
+                }
+                Application.OnExecutePackageComplete(packageId, packageStatus, packageRestart, 0);
+                if (packageRestart != ApplyRestart.None)
+                {
+                    _restart = packageRestart;
+                }
                 status = packageStatus;
             }
             Application.OnExecuteComplete(status);

@@ -10,7 +10,7 @@ namespace Burn
 {
     public static class Program
     {
-        private const string Usage = "Burn.exe <folder of the bootstrapper application> [-uninstall] [-display:full|none|embedded] [-relation:none|upgrade] [-resume:none|reboot] [-fail:<PackageId>] [<PackageId>=Present|Absent] [<Variable>=<Value>]";
+        private const string Usage = "Burn.exe <folder of the bootstrapper application> [-uninstall] [-display:full|none|embedded] [-relation:none|upgrade] [-resume:none|reboot] [-fail:<PackageId>[:<code>]] [-restart:<PackageId>] [<PackageId>=Present|Absent] [<Variable>=<Value>]";
 
         public static int Main(string[] args)
         {
@@ -39,6 +39,10 @@ namespace Burn
             engine.Application.OnStartup();
             int exitCode = engine.RunLoop();
             engine.Application.OnShutdown();
+            if (engine.RestartAfterQuit)
+            {
+                Console.WriteLine("The machine would be restarted now.");
+            }
             return exitCode;
         }
 
@@ -73,7 +77,13 @@ namespace Burn
                 }
                 else if (arg.StartsWith("-fail:"))
                 {
-                    engine.FailingPackages.Add(arg.Substring("-fail:".Length));
+                    // Windows Installer's fatal error 1603 unless a code follows the id.
+                    string[] failure = arg.Substring("-fail:".Length).Split(':');
+                    engine.FailingPackages[failure[0]] = failure.Length > 1 ? int.Parse(failure[1]) : 1603;
+                }
+                else if (arg.StartsWith("-restart:"))
+                {
+                    engine.RestartingPackages.Add(arg.Substring("-restart:".Length));
                 }
                 else if (arg.Contains("="))
                 {
