@@ -56,22 +56,33 @@ namespace inFlow.Deployment
                 BackupRequest request = new BackupRequest { BackupOptions = options };
 
                 IBackupRestoreService channel = _channelFactory.CreateChannel();
-                BackupResponse response = Task<BackupResponse>.Factory.FromAsync(
-                    (callback, state) => channel.BeginBackup(request, callback, state),
-                    result => channel.EndBackup(result),
-                    null).Result;
+                BackupResponse response;
+                try
+                {
+                    response = Task<BackupResponse>.Factory.FromAsync(
+                        (callback, state) => channel.BeginBackup(request, callback, state),
+                        result => channel.EndBackup(result),
+                        null).Result;
+                }
+                catch
+                {
+                    ((ICommunicationObject)channel).Abort();
+                    throw;
+                }
 
                 if (response.ReturnCode == BackupReturnCode.Success)
                 {
                     try
                     {
-                        using (var fileStream = File.OpenWrite(backupFilePath))
+                        using (response.BackupStream)
+                        using (var fileStream = File.Create(backupFilePath))
                         {
                             response.BackupStream.CopyTo(fileStream, BufferSize);
                         }
                     }
                     catch (UnauthorizedAccessException)
                     {
+                        TryCloseChannel((ICommunicationObject)channel);
                         return BackupReturnCode.UnauthorizedException;
                     }
                 }

@@ -83,7 +83,7 @@ namespace inFlow.Deployment
             }
 
             process.WaitForExit();
-            return process.ExitCode;
+            using (process) return process.ExitCode;
         }
 
         private static SecureString ConvertToSecureString(string strPassword)

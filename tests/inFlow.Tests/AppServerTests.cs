@@ -105,6 +105,10 @@ namespace inFlow.Tests
                     Assert.Equal("the inFlow database", reader.ReadToEnd());
                 }
 
+                // Over a larger file, which the backup replaces whole.
+                Assert.Equal(BackupReturnCode.Success, await client.BackupAsync(compressed, new BackupOptions { Compress = false }));
+                Assert.Equal("the inFlow database", File.ReadAllText(compressed));
+
                 // A folder that can't be made, under a file.
                 Assert.Equal(BackupReturnCode.UnauthorizedException, await client.BackupAsync(Path.Combine(plain, "sub", "x.ifz"), new BackupOptions()));
 
