@@ -9,20 +9,23 @@ namespace Renrenex.InFlow.InstallerUI
         public static void Register<T>(T instance)
         {
             var type = typeof(T);
-            _instances.Add(type, instance);
+            lock (_instances) _instances.Add(type, instance);
         }
 
         public static T Get<T>()
         {
             var type = typeof(T);
-            if (_instances.ContainsKey(type))
+            lock (_instances)
             {
-                return (T)_instances[type];
-            }
+                if (_instances.ContainsKey(type))
+                {
+                    return (T)_instances[type];
+                }
 
-            var newInstance = (T)System.Activator.CreateInstance(type);
-            _instances.Add(type, newInstance);
-            return newInstance;
+                var newInstance = (T)System.Activator.CreateInstance(type);
+                _instances.Add(type, newInstance);
+                return newInstance;
+            }
         }
 
         public Renrenex.InFlow.InstallerUI.ViewModels.RootWindowViewModel RootWindow { get { return Get<Renrenex.InFlow.InstallerUI.ViewModels.RootWindowViewModel>(); } }

@@ -11,7 +11,7 @@ namespace Renrenex.InFlow.InstallerUI
 
         public static string GetMigrationLogPath()
         {
-            if (_migrationLogPath == null)
+            if (_migrationLogPath == null && Directory.Exists(MigrationFolderPath))
             {
                 var latestLogFile = Directory.EnumerateFiles(MigrationFolderPath, "UpgradeLog*.txt", SearchOption.AllDirectories)
                                            .Select(x => new FileInfo(x))

@@ -9,6 +9,7 @@ namespace Renrenex.InFlow.InstallerUI
     class ProcessManager
     {
         public ManualResetEvent WaitHandle { get; set; } = new ManualResetEvent(true);
+        private int _blockingProcessCount;
 
         public bool IsInFlowRunning(bool enableBlocking)
         {
@@ -20,6 +21,7 @@ namespace Renrenex.InFlow.InstallerUI
                 if (enableBlocking)
                 {
                     WaitHandle.Reset();
+                    Interlocked.Increment(ref _blockingProcessCount);
                     item.EnableRaisingEvents = true;
                     item.Exited += InFlowProcessExited;
                 }
@@ -30,14 +32,17 @@ namespace Renrenex.InFlow.InstallerUI
 
         private void InFlowProcessExited(object sender, EventArgs e)
         {
-            WaitHandle.Set();
+            if (Interlocked.Decrement(ref _blockingProcessCount) == 0) WaitHandle.Set();
         }
 
         public void StartInFlow()
         {
-            var baseKeyLocalMachine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
-            var key = baseKeyLocalMachine.OpenSubKey(@"SOFTWARE\inFlow Inventory") ?? Registry.LocalMachine.CreateSubKey(@"SOFTWARE\inFlow Inventory");
-            var value = key.GetValue("InstallDir", Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFilesX86), "inFlow Inventory")).ToString();
+            string value;
+            using (var baseKeyLocalMachine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
+            using (var key = baseKeyLocalMachine.OpenSubKey(@"SOFTWARE\inFlow Inventory"))
+            {
+                value = (key?.GetValue("InstallDir") ?? Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFilesX86), "inFlow Inventory")).ToString();
+            }
             var inFlowExeFile = Path.Combine(value, "inFlow.exe");
 
             if (File.Exists(inFlowExeFile))

@@ -44,15 +44,16 @@ namespace Renrenex.InFlow.InstallerUI
 
         public void SubmitUsageStatsAsync()
         {
+            ServiceClientSingleton.Instance.SubmitUsageWaitHandle.Reset();
             ThreadPool.QueueUserWorkItem(state =>
             {
-                ServiceClientSingleton.Instance.SubmitUsageWaitHandle.Reset();
                 ServiceClientSingleton.Instance.Client.SubmitUsageAsync(_installManager.BundleVersion, _usageActions.ToArray());
             });
         }
 
         public void SubmitInstallerStatsAsync(InstallStatus status)
         {
+            ServiceClientSingleton.Instance.SubmitStatusWaitHandle.Reset();
             ThreadPool.QueueUserWorkItem(state =>
             {
                 SubmitInstallerStatsAsync(status, _context.SetupOperation, _context.InstallOption, Environment.OSVersion.VersionString, GetComputerName(), _installManager.LastPerformedAction);
@@ -61,18 +62,18 @@ namespace Renrenex.InFlow.InstallerUI
 
         public void SubmitInstallerStatsAsync(InstallStatus status, SetupOperation setupOperation, InstallOption installOption, string osVersion, string computerName, string lastPerformedAction)
         {
+            ServiceClientSingleton.Instance.SubmitStatusWaitHandle.Reset();
             ThreadPool.QueueUserWorkItem(state =>
             {
-                ServiceClientSingleton.Instance.SubmitStatusWaitHandle.Reset();
                 ServiceClientSingleton.Instance.Client.SubmitStatusAsync(ServiceClientSingleton.Instance.InstallStatsId, setupOperation, installOption, status, osVersion, computerName, lastPerformedAction, _installManager.BundleVersion, _context.DatabaseEnvironment == DatabaseEnvironment.Sql2008, _context.DatabaseEnvironment.ToString());
             });
         }
 
         public void EmailInstallerLogAsync(string installerLog)
         {
+            ServiceClientSingleton.Instance.EmailWaitHandle.Reset();
             Task.Factory.StartNew(() =>
             {
-                ServiceClientSingleton.Instance.EmailWaitHandle.Reset();
                 ServiceClientSingleton.Instance.Client.EmailInstallerLogAsync(installerLog);
             });
         }
@@ -126,11 +127,11 @@ namespace Renrenex.InFlow.InstallerUI
 
             private void OnSubmitStatusCompleted(object sender, SubmitStatusCompletedEventArgs e)
             {
-                SubmitStatusWaitHandle.Set();
                 if (!e.Cancelled && e.Error == null)
                 {
                     InstallStatsId = e.Result;
                 }
+                SubmitStatusWaitHandle.Set();
             }
 
             private void OnSubmitUsageCompleted(object sender, AsyncCompletedEventArgs e)

@@ -39,17 +39,20 @@ namespace Renrenex.InFlow.InstallerUI
         {
             Type type = typeof(T);
 
-            if (_viewModels.ContainsKey(type))
+            lock (_viewModels)
             {
-                return (T)_viewModels[type];
-            }
+                if (_viewModels.ContainsKey(type))
+                {
+                    return (T)_viewModels[type];
+                }
 
-            else
-            {
-                var tObj = (T)Activator.CreateInstance(type);
-                _viewModels.Add(type, tObj);
+                else
+                {
+                    var tObj = (T)Activator.CreateInstance(type);
+                    _viewModels.Add(type, tObj);
 
-                return tObj;
+                    return tObj;
+                }
             }
         }
 

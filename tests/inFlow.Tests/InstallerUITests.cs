@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Messaging;
@@ -193,7 +194,10 @@ namespace inFlow.Tests
         [Fact]
         public void MigrationLogIsTheNewestUpgradeLogOnceItHasText()
         {
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "inFlow Inventory\\Backup", Guid.NewGuid().ToString("N"));
+            string backupFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "inFlow Inventory\\Backup");
+            string folder = Path.Combine(backupFolder, Guid.NewGuid().ToString("N"));
+            // No backup folder yet (a machine that has never upgraded): no log.
+            Assert.Null(MigrationLogProvider.GetMigrationLogPath());
             Directory.CreateDirectory(folder);
             string older = Path.Combine(folder, "UpgradeLog1.txt");
             string newer = Path.Combine(folder, "UpgradeLog2.txt");
@@ -212,6 +216,7 @@ namespace inFlow.Tests
             finally
             {
                 Directory.Delete(folder, true);
+                if (!Directory.EnumerateFileSystemEntries(backupFolder).Any()) Directory.Delete(backupFolder);
             }
         }
     }

@@ -170,8 +170,11 @@ namespace Renrenex.InFlow.InstallerUI.ViewModels
             this.SubscribeToPropertyChanged(x => x.SelectedHost, _ =>
             {
                 IsLoading = true;
-                _appServerLocator.GetAppServerVersionAsync(SelectedHost).ContinueWith(task =>
+                var host = SelectedHost;
+                _appServerLocator.GetAppServerVersionAsync(host).ContinueWith(task =>
                 {
+                    // A lookup that a newer selection has overtaken changes nothing.
+                    if (host != SelectedHost) return;
                     IsLoading = false;
                     // A failed lookup hides the warning. Only a successful answer that differs
                     // from BundleVersion shows it.

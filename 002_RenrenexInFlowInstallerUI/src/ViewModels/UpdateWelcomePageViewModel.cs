@@ -58,6 +58,7 @@ namespace Renrenex.InFlow.InstallerUI.ViewModels
 										}.CreateChannel();
 
 										Version serverVersion = Task.Factory.FromAsync<Version>(new Func<AsyncCallback, object, IAsyncResult>(innerChannel.BeginFetch), new Func<IAsyncResult, Version>(innerChannel.EndFetch), null).Result;
+										((ICommunicationObject)innerChannel).Abort();
 										if (version == null || serverVersion > version)
 										{
 											version = serverVersion;
