@@ -77,7 +77,7 @@ namespace Renrenex.InFlow.InstallerUI
 
                 _context.HostName = Dns.GetHostName();
                 // Default port. Registry recovery or a resume from reboot may replace it.
-                _context.Port = 36191;
+                _context.Port = AppServerConnectionInfo.DefaultAppServerPortStarting36;
 
                 HookupEvents();
 
@@ -445,20 +445,20 @@ namespace Renrenex.InFlow.InstallerUI
             Version oldInFlowVersion = this.GetOldInFlowVersion();
             if (oldInFlowVersion == null)
             {
-                return 36191;
+                return AppServerConnectionInfo.DefaultAppServerPortStarting36;
             }
             if (oldInFlowVersion.Major == 2)
             {
-                return 36191;
+                return AppServerConnectionInfo.DefaultAppServerPortStarting36;
             }
             else
             {
                 if (oldInFlowVersion.Minor < 6)
                 {
-                    return 5700;
+                    return AppServerConnectionInfo.DefaultAppServerPortBefore36;
                 }
 
-                return 36191;
+                return AppServerConnectionInfo.DefaultAppServerPortStarting36;
             }
         }
 
@@ -535,7 +535,7 @@ namespace Renrenex.InFlow.InstallerUI
                         try
                         {
                             // A missing or bad port keeps the value already in the context.
-                            _context.Port = int.Parse(setupKey.GetValue("Port", 36191.ToString()) as string);
+                            _context.Port = int.Parse(setupKey.GetValue("Port", AppServerConnectionInfo.DefaultAppServerPortStarting36.ToString()) as string);
                         }
                         catch
                         {

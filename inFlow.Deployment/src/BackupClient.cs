@@ -43,7 +43,7 @@ namespace inFlow.Deployment
             {
                 return int.Parse(portValue);
             }
-            return 36191;
+            return AppServerConnectionInfo.DefaultAppServerPortStarting36;
         }
 
         public Task<BackupReturnCode> BackupAsync(string backupFilePath, BackupOptions options)

@@ -12,8 +12,8 @@ namespace inFlow.Deployment
             SqlPassword = sqlPassword ?? "<sql-password>";
             CustomConnectionString = customConnectionString;
             UseIntegratedSecurity = useIntegratedSecurity;
-            BulkConnectionTimeout = bulkConnectionTimeout ?? 300;
-            BackupConnectionTimeout = backupConnectionTimeout ?? 1800;
+            BulkConnectionTimeout = bulkConnectionTimeout ?? DatabaseSettingsRepositoryRegistry.DefaultBulkConnectionTimeout;
+            BackupConnectionTimeout = backupConnectionTimeout ?? DatabaseSettingsRepositoryRegistry.DefaultBackupConnectionTimeout;
             AttachDbFilename = attachDbFilename;
         }
 
