@@ -18,7 +18,7 @@ namespace Renrenex.InFlow.InstallerUI.ViewModels
 					this._customizeInstallCommand = new RelayCommand(delegate ()
 					{
 						this._usageTracker.RecordUsage("InstallWelcome_CustomizeInstall");
-						this.MessengerInstance.Send<NavigateMessage>(new NavigateMessage(Screens.CustomInstallPage));
+						this.MessengerInstance.Send(new NavigateMessage(Screens.CustomInstallPage));
 					}, () => this.AcceptedLicenseAgreement && this.IsSupportedOS);
 				}
 				return this._customizeInstallCommand;
@@ -34,7 +34,7 @@ namespace Renrenex.InFlow.InstallerUI.ViewModels
 					this._viewLicenseCommand = new RelayCommand(delegate ()
 					{
 						this._usageTracker.RecordUsage("InstallWelcome_ViewLicense");
-						this.MessengerInstance.Send<NavigateMessage>(new NavigateMessage(Screens.LicenseAgreementPage));
+						this.MessengerInstance.Send(new NavigateMessage(Screens.LicenseAgreementPage));
 					});
 				}
 				return this._viewLicenseCommand;
@@ -52,23 +52,23 @@ namespace Renrenex.InFlow.InstallerUI.ViewModels
 						this._usageTracker.RecordUsage("InstallWelcome_DoInstall");
 						if (this._context.FindAppServersTask == null)
 						{
-							this.MessengerInstance.Send<StartInstallMessage>(new StartInstallMessage(InFlowInstallerService.InstallOption.StandaloneOrServer));
+							this.MessengerInstance.Send(new StartInstallMessage(InFlowInstallerService.InstallOption.StandaloneOrServer));
 							return;
 						}
 						if (!this._context.FindAppServersTask.IsCompleted)
 						{
 							this.IsLoading = true;
-							this.MessengerInstance.Send<NavigateMessage>(new NavigateMessage(Screens.LoadingPage));
+							this.MessengerInstance.Send(new NavigateMessage(Screens.LoadingPage));
 						}
 						this._context.FindAppServersTask.ContinueWith(delegate (Task<List<AppServerConnectionInfo>> task)
 						{
 							this.IsLoading = false;
 							if (!task.IsFaulted && task.Result.Count > 0)
 							{
-								this.MessengerInstance.Send<NavigateMessage>(new NavigateMessage(Screens.QuickInstallPage));
+								this.MessengerInstance.Send(new NavigateMessage(Screens.QuickInstallPage));
 								return;
 							}
-							this.MessengerInstance.Send<StartInstallMessage>(new StartInstallMessage(InFlowInstallerService.InstallOption.StandaloneOrServer));
+							this.MessengerInstance.Send(new StartInstallMessage(InFlowInstallerService.InstallOption.StandaloneOrServer));
 						}, TaskScheduler.Default);
 					}, () => this.AcceptedLicenseAgreement && this.IsSupportedOS);
 				}

@@ -12,7 +12,7 @@ namespace Renrenex.InFlow.InstallerUI.ViewModels
 				{
 					this._backCommand = new RelayCommand(delegate ()
 					{
-						this.MessengerInstance.Send<NavigateBackMessage>(new NavigateBackMessage());
+						this.MessengerInstance.Send(new NavigateBackMessage());
 					});
 				}
 				return this._backCommand;

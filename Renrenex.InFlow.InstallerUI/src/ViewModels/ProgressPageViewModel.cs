@@ -208,7 +208,7 @@ namespace Renrenex.InFlow.InstallerUI.ViewModels
                 {
                     //If this is part of install or upgrade, then show Cannot Cancel page.
                     //If this is an uninstall, then allow cancesl without navigating elsewhere.
-                    MessengerInstance.Send<NavigateMessage>(new NavigateMessage(Screens.CancelPage));
+                    MessengerInstance.Send(new NavigateMessage(Screens.CancelPage));
                 }
             }
         }

@@ -42,9 +42,7 @@ namespace Renrenex.InFlow.InstallerUI.ViewModels
 			}
 			private set
 			{
-				Screens? currentScreen = this._currentScreen;
-				Screens? newScreen = value;
-				if ((currentScreen.GetValueOrDefault() == newScreen.GetValueOrDefault()) & (currentScreen != null == (newScreen != null)))
+				if (this._currentScreen == value)
 				{
 					return;
 				}
@@ -77,7 +75,7 @@ namespace Renrenex.InFlow.InstallerUI.ViewModels
 				{
 					this._loadedCommand = new RelayCommand(delegate ()
 					{
-						this.MessengerInstance.Send<UILoadedMessage>(new UILoadedMessage());
+						this.MessengerInstance.Send(new UILoadedMessage());
 					});
 				}
 				return this._loadedCommand;
@@ -97,12 +95,9 @@ namespace Renrenex.InFlow.InstallerUI.ViewModels
 				{
 					return;
 				}
-				dispatcher.Invoke(new Action<NavigateMessage>(this.OnNavigateMessage), new object[]
-				{
-					msg
-				});
+				dispatcher.Invoke(new Action<NavigateMessage>(this.OnNavigateMessage), msg);
 			});
-			Messenger.Default.Register<NavigateBackMessage>(this, new Action<NavigateBackMessage>(this.OnNavigateBackMessage));
+			Messenger.Default.Register<NavigateBackMessage>(this, this.OnNavigateBackMessage);
 		}
 
 		private void OnNavigateMessage(NavigateMessage message)
@@ -122,25 +117,18 @@ namespace Renrenex.InFlow.InstallerUI.ViewModels
 
 		private void OnNavigate(Screens screen)
 		{
-			Screens? currentScreen = this.CurrentScreen;
-			if (currentScreen != null)
+			if (this.CurrentScreen != null && this.CurrentScreen != Screens.LoadingPage)
 			{
-				currentScreen = this.CurrentScreen;
-				Screens loadingPage = Screens.LoadingPage;
-				if (currentScreen.GetValueOrDefault() != loadingPage || currentScreen == null)
-				{
-					this._previousScreens.Push(this.CurrentScreen.Value);
-				}
+				this._previousScreens.Push(this.CurrentScreen.Value);
 			}
 			this.ChangeScreen(screen);
 		}
 
 		private void ChangeScreen(Screens screen)
 		{
-			Screens? currentScreen = new Screens?(screen);
-			this._context.CurrentScreen = currentScreen;
-			this.CurrentScreen = currentScreen;
-			GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<ScreenChangedMessage>(new ScreenChangedMessage(screen));
+			this._context.CurrentScreen = screen;
+			this.CurrentScreen = screen;
+			Messenger.Default.Send(new ScreenChangedMessage(screen));
 		}
 
 		private Stack<Screens> _previousScreens = new Stack<Screens>();

@@ -134,7 +134,7 @@ namespace Renrenex.InFlow.InstallerUI.ViewModels
 					this._browseCommand = new RelayCommand(delegate ()
 					{
 						this._usageTracker.RecordUsage("UninstallWelcome_Browse");
-						this.MessengerInstance.Send<GetBackupFilePathMessage>(new GetBackupFilePathMessage(delegate (string filePath)
+						this.MessengerInstance.Send(new GetBackupFilePathMessage(delegate (string filePath)
 						{
 							this.BackupFilePath = filePath;
 						}));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.ServiceModel.Security;
 using System.Threading.Tasks;
@@ -29,44 +30,44 @@ namespace Renrenex.InFlow.InstallerUI.ViewModels
 						if (!this._context.FindAppServersTask.IsCompleted)
 						{
 							this.IsLoading = true;
-							this.MessengerInstance.Send<NavigateMessage>(new NavigateMessage(Screens.LoadingPage));
+							this.MessengerInstance.Send(new NavigateMessage(Screens.LoadingPage));
 						}
 						this._context.FindAppServersTask.ContinueWith(delegate (Task<List<AppServerConnectionInfo>> task)
 						{
 							Version version = null;
-							using (IEnumerator<AppServerConnectionInfo> enumerator = task.Result.GetEnumerator())
+							foreach (AppServerConnectionInfo appServerConnectionInfo in task.Result)
 							{
-								while (enumerator.MoveNext())
+								try
 								{
-									AppServerConnectionInfo appServerConnectionInfo = enumerator.Current;
-									try
-									{
-										Uri uri = new Uri(string.Format("net.tcp://{0}:{1}/inFlow/Version", appServerConnectionInfo.HostName, appServerConnectionInfo.Port));
-										NetTcpBinding binding = new NetTcpBinding(SecurityMode.Transport);
-										binding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
-										EndpointAddress remoteAddress = new EndpointAddress(uri, EndpointIdentity.CreateDnsIdentity("inFlow App Server"), new System.ServiceModel.Channels.AddressHeader[0]);
+									Uri uri = new Uri(string.Format("net.tcp://{0}:{1}/inFlow/Version", appServerConnectionInfo.HostName, appServerConnectionInfo.Port));
+									NetTcpBinding binding = new NetTcpBinding(SecurityMode.Transport);
+									binding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
+									EndpointAddress remoteAddress = new EndpointAddress(uri, EndpointIdentity.CreateDnsIdentity("inFlow App Server"));
 
-										IVersionService innerChannel = new ChannelFactory<IVersionService>(binding, remoteAddress)
+									IVersionService innerChannel = new ChannelFactory<IVersionService>(binding, remoteAddress)
+									{
+										Credentials =
 										{
-											Credentials =
+											ServiceCertificate =
 											{
-												ServiceCertificate =
-												  {
-													Authentication =
-													  { CertificateValidationMode = X509CertificateValidationMode.None,RevocationMode = System.Security.Cryptography
-														.X509Certificates.X509RevocationMode.NoCheck}}}
-										}.CreateChannel();
-
-										Version serverVersion = Task.Factory.FromAsync<Version>(new Func<AsyncCallback, object, IAsyncResult>(innerChannel.BeginFetch), new Func<IAsyncResult, Version>(innerChannel.EndFetch), null).Result;
-										((ICommunicationObject)innerChannel).Abort();
-										if (version == null || serverVersion > version)
-										{
-											version = serverVersion;
+												Authentication =
+												{
+													CertificateValidationMode = X509CertificateValidationMode.None,
+													RevocationMode = X509RevocationMode.NoCheck
+												}
+											}
 										}
-									}
-									catch
+									}.CreateChannel();
+
+									Version serverVersion = Task.Factory.FromAsync<Version>(innerChannel.BeginFetch, innerChannel.EndFetch, null).Result;
+									((ICommunicationObject)innerChannel).Abort();
+									if (version == null || serverVersion > version)
 									{
+										version = serverVersion;
 									}
+								}
+								catch
+								{
 								}
 							}
 							this.IsLoading = false;
@@ -75,7 +76,7 @@ namespace Renrenex.InFlow.InstallerUI.ViewModels
 								this._bootstrapper.Engine.Plan(LaunchAction.Install);
 								return;
 							}
-							this.MessengerInstance.Send<NavigateMessage>(new NavigateMessage(Screens.UpgradeServerReminderPage));
+							this.MessengerInstance.Send(new NavigateMessage(Screens.UpgradeServerReminderPage));
 						}, TaskScheduler.Default);
 					}, () => this.AcceptedLicenseAgreement && this.IsSupportedOS);
 				}
@@ -92,7 +93,7 @@ namespace Renrenex.InFlow.InstallerUI.ViewModels
 					this._viewLicenseCommand = new RelayCommand(delegate ()
 					{
 						this._usageTracker.RecordUsage("UpdateWelcome_ViewLicense");
-						this.MessengerInstance.Send<NavigateMessage>(new NavigateMessage(Screens.LicenseAgreementPage));
+						this.MessengerInstance.Send(new NavigateMessage(Screens.LicenseAgreementPage));
 					});
 				}
 				return this._viewLicenseCommand;
