@@ -35,7 +35,7 @@ namespace Renrenex.InFlow.InstallerUI
                 }
                 finally
                 {
-                    ((ICommunicationObject)discoveryClient).Close();
+                    discoveryClient.Close();
                 }
             });
         }

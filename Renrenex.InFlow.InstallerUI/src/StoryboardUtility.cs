@@ -34,8 +34,7 @@ namespace Renrenex.InFlow.InstallerUI
 				var storyboard = _storyboards[id];
 				if (storyboard.Dispatcher != null)
 				{
-					System.Action action = null;
-					action = new Action(() =>
+					var action = new Action(() =>
 					{
 						try
 						{
@@ -55,7 +54,7 @@ namespace Renrenex.InFlow.InstallerUI
 				}
 			}
 		}
-		#region statusProperty
+		#region KeyProperty
 		public static void SetKey(DependencyObject obj, string value)
 		{
 			obj.SetValue(KeyProperty, value);

@@ -184,9 +184,9 @@ namespace Renrenex.InFlow.InstallerUI
             {
                 // Matches the registry view to the OS, so a 32-bit bootstrapper on 64-bit Windows
                 // reads the 64-bit hive instead of the redirected one.
-                var is64 =
+                var registryView =
                     (Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
-                var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, is64).OpenSubKey(@"Software\inFlow Inventory");
+                var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView).OpenSubKey(@"Software\inFlow Inventory");
                 // A missing key throws through the null reference, and a bad value throws in
                 // Enum.Parse. Both end as Unknown.
                 var value = key.GetValue("InstallOption") as string;
@@ -331,9 +331,9 @@ namespace Renrenex.InFlow.InstallerUI
                 try
                 {
                     Engine.Log(LogLevel.Standard, "Attempting to recover DatabaseEnvironment from registry");
-                    var is64 =
+                    var registryView =
                         (Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
-                    var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, is64).OpenSubKey(@"Software\inFlow Inventory");
+                    var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView).OpenSubKey(@"Software\inFlow Inventory");
                     var value = key.GetValue("DatabaseEnvironment") as string;
                     // A missing key or value throws, through the null key or Enum.Parse(null), and
                     // lands on the Sql2008 default.
@@ -348,16 +348,16 @@ namespace Renrenex.InFlow.InstallerUI
                 {
                     // there might be an entry in localmachine\software\inflow inventory\port, meaning the server instance is running on a non-default port
                     Engine.Log(LogLevel.Standard, "Attempting to recover Port from registry");
-                    var is64 =
+                    var registryView =
                         (Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
 
-                    var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, is64).OpenSubKey(@"Software\inFlow Inventory");
+                    var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView).OpenSubKey(@"Software\inFlow Inventory");
                     // The null-conditional means a missing key yields null rather than an
                     // exception, so it reaches the guess branch instead of the catch.
                     var portValueLocalMachine = key?.GetValue("Port") as string;
 
                     // there might be an entry in currentuser\software\inflow inventory\port, meaning the client port has been changed
-                    key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, is64).OpenSubKey(@"Software\inFlow Inventory");
+                    key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, registryView).OpenSubKey(@"Software\inFlow Inventory");
                     var portValueCurrentUser = key?.GetValue("Port") as string;
 
 
@@ -492,11 +492,10 @@ namespace Renrenex.InFlow.InstallerUI
                     try
                     {
                         Engine.Log(LogLevel.Standard, "Attempting to recover SQLPassword from registry");
-                        var is64 =
+                        var registryView =
                             (Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
-                        var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, is64).OpenSubKey(@"Software\inFlow Inventory\inFlow");
-                        var value = key.GetValue("SQLPwd") as string;
-                        sqlPassword = value;
+                        var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView).OpenSubKey(@"Software\inFlow Inventory\inFlow");
+                        sqlPassword = key.GetValue("SQLPwd") as string;
                     }
                     catch { }
 
@@ -514,9 +513,9 @@ namespace Renrenex.InFlow.InstallerUI
             {
                 if (_context.IsResumedFromReboot)
                 {
-                    var is64 =
+                    var registryView =
                         (Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
-                    var setupKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, is64).OpenSubKey(@"Software\inFlow Inventory\Setup");
+                    var setupKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, registryView).OpenSubKey(@"Software\inFlow Inventory\Setup");
 
                     if (setupKey != null)
                     {
@@ -678,9 +677,9 @@ namespace Renrenex.InFlow.InstallerUI
 
                 Engine.NumericVariables["InstallOption"] = (int)_context.InstallOption;
                 
-                var is64 =
+                var registryView =
                     (Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
-                var key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, is64).OpenSubKey(@"Software\inFlow Inventory");
+                var key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, registryView).OpenSubKey(@"Software\inFlow Inventory");
 
                 if (key != null)
                 {
